@@ -750,6 +750,9 @@ namespace DorriRa
             if (disposing && (components != null))
             {
                 components.Dispose();
+                // Mono's NotifyIcon(IContainer) does not join the container; left undisposed, its
+                // finalizer closes the balloon after the display connection is gone and crashes.
+                notifyIcon1.Dispose();
             }
             base.Dispose(disposing);
         }
