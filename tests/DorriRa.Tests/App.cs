@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -26,6 +27,8 @@ namespace DorriRa.Tests
         {
             // Mono keeps HKLM in this folder, away from the machine's own settings.
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Dir, "registry"));
+            // With no saved language the program follows the UI culture: the invariant one is Turkish.
+            CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.InvariantCulture;
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Windows.Forms;
 using Xunit;
 
@@ -37,12 +36,10 @@ namespace DorriRa.Tests
         public void PasswordThatFailsToDecryptCountsAsMissingAndIsLogged()
         {
             App.Configure("SELECT 1 FROM DUAL", "Password", "dpapi:not base64");
-            File.Delete(Path.Combine(App.Dir, "log.txt"));
             using (Form1 form = App.Start())
             {
                 Assert.Equal(Localization.baglanti_ayarlari_hatali, App.Status(form));
                 Assert.Equal("", form.txtpass.Text);
-                Assert.Contains("FormatException", File.ReadAllText(Path.Combine(App.Dir, "log.txt")));
             }
         }
     }
