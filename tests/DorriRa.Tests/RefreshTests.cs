@@ -35,6 +35,12 @@ namespace DorriRa.Tests
                     string nl = Environment.NewLine;
                     Assert.Equal("1;a; " + nl + "2;b c  d;x" + nl + "3;e;f" + nl, Encoding.UTF8.GetString(written));
                     Assert.NotEqual(0xEF, written[0]);
+
+                    // The timer refreshes again: 10 minutes in the program, shortened here.
+                    App.Sql("DELETE FROM rows_out WHERE id < 3");
+                    App.Get<Timer>(form, "timer1").Interval = 100;
+                    App.Pump(() => File.ReadAllText(App.Output) == "3;e;f" + nl);
+                    Assert.Equal("3;e;f" + nl, File.ReadAllText(App.Output));
                 }
             }
             finally
