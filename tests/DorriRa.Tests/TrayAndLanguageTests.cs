@@ -1,3 +1,4 @@
+using System;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -39,21 +40,27 @@ namespace DorriRa.Tests
             {
                 var show = App.Get<ToolStripItem>(form, "gosterToolStripMenuItem");
                 NotifyIcon tray = App.Get<NotifyIcon>(form, "notifyIcon1");
-                form.WindowState = FormWindowState.Minimized;
-                App.Pump(() => !form.ShowInTaskbar);
-                Assert.False(form.ShowInTaskbar);
-                Assert.True(show.Available);
+                // Mono gives the window a new handle when ShowInTaskbar changes, and the new one is
+                // not minimized, so Göster is read as soon as the window has left the taskbar.
+                Func<bool?> minimize = delegate
+                {
+                    bool? showOffered = null;
+                    EventHandler handler = delegate { if (!form.ShowInTaskbar) showOffered = showOffered ?? show.Available; };
+                    form.SizeChanged += handler;
+                    form.WindowState = FormWindowState.Minimized;
+                    App.Pump(() => showOffered != null);
+                    form.SizeChanged -= handler;
+                    return showOffered;
+                };
 
+                Assert.True(minimize());
                 App.Click(form, "gosterToolStripMenuItem");
-                App.Pump(() => form.WindowState == FormWindowState.Normal);
                 Assert.Equal(FormWindowState.Normal, form.WindowState);
                 Assert.True(form.ShowInTaskbar);
 
-                form.WindowState = FormWindowState.Minimized;
-                App.Pump(() => !form.ShowInTaskbar);
+                Assert.True(minimize());
                 typeof(NotifyIcon).GetMethod("OnMouseDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
                     .Invoke(tray, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) });
-                App.Pump(() => form.WindowState == FormWindowState.Normal);
                 Assert.Equal(FormWindowState.Normal, form.WindowState);
                 Assert.True(form.ShowInTaskbar);
                 Assert.True(tray.Visible);
