@@ -3,10 +3,10 @@
 # running, puts it in Oracle SQL mode, and creates the database and user that DorriRa logs in with.
 # Safe to run again. Data Source: 127.0.0.1:3306/dorrira, User ID: dorrira, Password: dorrira.
 set -e
-if ! mysqladmin ping --silent 2>/dev/null; then
+if ! mysqladmin ping --silent >/dev/null 2>&1; then
     mkdir -p /run/mysqld && chown mysql:mysql /run/mysqld
     (mysqld_safe --user=mysql --sql-mode=ORACLE >/dev/null 2>&1 &)
-    for i in $(seq 60); do mysqladmin ping --silent 2>/dev/null && break; sleep 0.5; done
+    for i in $(seq 60); do mysqladmin ping --silent >/dev/null 2>&1 && break; sleep 0.5; done
 fi
 mysql -uroot <<'SQL'
 SET GLOBAL sql_mode = 'ORACLE';
