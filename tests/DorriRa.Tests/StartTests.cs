@@ -33,7 +33,7 @@ namespace DorriRa.Tests
         }
 
         [Fact]
-        public void PasswordThatFailsToDecryptCountsAsMissingAndIsLogged()
+        public void PasswordThatFailsToDecryptCountsAsMissing()
         {
             App.Configure("SELECT 1 FROM DUAL", "Password", "dpapi:not base64");
             using (Form1 form = App.Start())
