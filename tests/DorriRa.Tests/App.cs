@@ -113,13 +113,7 @@ namespace DorriRa.Tests
             return Get<Label>(form, "labelSonuc").Text;
         }
 
-        /// <summary>Runs the message loop until the status is the given one or 30 s pass.</summary>
-        public static string AwaitStatus(Form1 form, string status)
-        {
-            Pump(() => Status(form) == status);
-            return Status(form);
-        }
-
+        /// <summary>Runs the message loop until the condition holds or 30 s pass.</summary>
         public static void Pump(Func<bool> until)
         {
             var watch = Stopwatch.StartNew();
