@@ -614,7 +614,7 @@ namespace DorriRa
             SwitchLanguage("en-US", "English");
         }
 
-        private void langTr_Click(object sender, EventArgs e)
+        private void LangTr_Click(object sender, EventArgs e)
         {
             // An empty culture code is the invariant culture, which selects the default (Turkish)
             // resources.
@@ -842,7 +842,7 @@ namespace DorriRa
             LangTr.Name = "LangTr";
             LangTr.Size = new System.Drawing.Size(87, 22);
             LangTr.Text = "tr";
-            LangTr.Click += langTr_Click;
+            LangTr.Click += LangTr_Click;
             // 
             // LangEn
             // 
