@@ -468,8 +468,8 @@ namespace DorriRa
 
         private static string CleanField(string value)
         {
-            // Keeps one row per line and a fixed column count. For example, "a;b\r\nc" becomes "a
-            // b  c".
+            // Keeps one row per line and a fixed column count.
+            // For example, "a;b\r\nc" becomes "a b  c".
             return value.Replace(';', ' ').Replace('\r', ' ').Replace('\n', ' ');
         }
 
